@@ -98,7 +98,7 @@ public class DetailMenuItem : BaseVRInteractiveElement
 		Debug.Log("Click");
 	}
 
-	public virtual void Show(float delay, float duration = -1)
+	public virtual void Show(float delay = 0, float duration = -1)
 	{
 		// The default of -1 means the serialized _duration is used.
 		float d = Mathf.Approximately(duration, -1) ? _duration : duration;
@@ -116,7 +116,7 @@ public class DetailMenuItem : BaseVRInteractiveElement
 
 	}
 
-	public void Hide(float delay, float duration = -1)
+	public void Hide(float delay = 0, float duration = -1)
 	{
 		// The collider goes off immediately, so a fading item takes no gaze or clicks.
 		if (_col != null) _col.enabled = false;

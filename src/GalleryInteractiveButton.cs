@@ -523,7 +523,7 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
         {
             _title.text = MediaData.title;
             _header.text = MediaData.title;
-			if (GameManager.Instance.sceneManager.eCurrentGallery == E_GalleryType.MyHistory && MediaData.poi.name_suffix.Equals("One Day In"))
+			if (MediaData.mediaType == E_MediaType.Photo && MediaData.poi.name_suffix.Equals("One Day In"))
 			{
 				_subtitle.text = "Photo From";
                 _subheader.text = "Photo From";

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using VRStandardAssets.Utils;
 using DG.Tweening;
@@ -144,7 +143,7 @@ public class MenuIco : BaseVRInteractiveElement {
 	/// Hides icon using fade option
 	/// </summary>
 	/// <param name="delay">Delay.</param>
-	public void Hide(float delay, float duration = -1f) {
+	public void Hide(float delay = 0f, float duration = -1f) {
 		float realDuration = !Mathf.Approximately(duration, -1f) ? duration : _duration;
 
 		// The collider goes off before fading, so a hidden icon can't take gaze.

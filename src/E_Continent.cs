@@ -1,0 +1,9 @@
+public enum E_Continent
+{
+	All,
+	Europe,
+	America,
+	Asia,
+	Australia,
+	Africa
+}

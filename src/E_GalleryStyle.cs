@@ -1,0 +1,6 @@
+public enum E_GalleryStyle
+{
+	Thumb,
+	VideoDetail,
+	Image = Thumb
+}

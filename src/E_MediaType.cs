@@ -1,0 +1,6 @@
+public enum E_MediaType
+{
+	Video,
+	Photo,
+	Image = Photo
+}

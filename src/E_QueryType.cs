@@ -1,0 +1,8 @@
+public enum E_QueryType
+{
+	BestOf,
+	AllDestinations,
+	AllDestinationsCity,
+	Favourites,
+	Downloads
+}

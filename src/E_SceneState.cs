@@ -1,0 +1,6 @@
+public enum E_SceneState
+{
+	Default,
+	FullScreen,
+	Back
+}
