@@ -55,14 +55,13 @@ public class Host
 		while (Time.time < end && !Engine.QuitRequested) Frame();
 	}
 
-	/// <summary>Runs frames until the condition holds; false when it does not within the seconds given, on the clock or in the app.</summary>
+	/// <summary>Runs frames until the condition holds; false when it does not within the seconds given on the clock.</summary>
 	public bool Until(Func<bool> condition, float seconds = 60)
 	{
 		var clock = Stopwatch.StartNew();
-		float end = Time.time + seconds;
 		while (!condition())
 		{
-			if (Time.time > end || clock.Elapsed.TotalSeconds > seconds || Engine.QuitRequested) return false;
+			if (clock.Elapsed.TotalSeconds > seconds || Engine.QuitRequested) return false;
 			Frame();
 			if (!_realTime) Thread.Sleep(1);
 		}

@@ -7,12 +7,11 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 
 public static class ContentServer
 {
 	const int ChunkSize = 16 * 1024;
-	const int ChunkPauseMs = 10;
+	const int ChunkPauseMs = 20;
 
 	/// <summary>Starts serving the data folder on a free port of 127.0.0.1 and returns the server's address.</summary>
 	public static string Start(string dataFolder = null)
@@ -31,7 +30,7 @@ public static class ContentServer
 			while (listener.IsListening)
 			{
 				HttpListenerContext context = listener.GetContext();
-				Task.Run(() => Serve(context, dataFolder));
+				new Thread(() => Serve(context, dataFolder)) { IsBackground = true }.Start();
 			}
 		}) { IsBackground = true }.Start();
 		return address.TrimEnd('/');
