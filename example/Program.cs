@@ -47,6 +47,18 @@ public class Host
 			if (sleep > 0) Thread.Sleep(sleep);
 		}
 		Engine.Step();
+		// The ray leaves an object whose collider goes off.
+		if (_gazed != null && !Hittable(_gazed.gameObject))
+		{
+			_gazed.Out();
+			_gazed = null;
+		}
+	}
+
+	static bool Hittable(GameObject go)
+	{
+		Collider col = go == null ? null : go.GetComponent<Collider>();
+		return col != null && col.enabled && go.activeInHierarchy && go.GetComponent<VRInteractiveItem>() != null;
 	}
 
 	public void Wait(float seconds)
@@ -105,9 +117,8 @@ public class Host
 	string Gaze(string path, bool click)
 	{
 		GameObject go = GameObject.Find(path);
-		var item = go?.GetComponent<VRInteractiveItem>();
-		Collider col = go?.GetComponent<Collider>();
-		if (item == null || col == null || !col.enabled || !go.activeInHierarchy) return "nothing to gaze at at " + path;
+		if (!Hittable(go)) return "nothing to gaze at at " + path;
+		var item = go.GetComponent<VRInteractiveItem>();
 		if (item != _gazed)
 		{
 			item.Over();

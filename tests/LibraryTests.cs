@@ -119,7 +119,6 @@ public class LibraryTests
 		using var app = new App();
 		app.Press(0, "downloadIco");
 		Assert.True(app.Until(() => Text("Menu/Gallery0/percentageLabel") != ""));
-		app.Run("over Menu/Gallery1");
 		app.Press(0, "downloadIco");
 		Assert.True(app.Until(() => Status(0) == AppSettings.k_Err_UserAbort));
 		Assert.False(File.Exists(Path.Combine(app.DataPath, "vienna.mp4")));
