@@ -149,7 +149,7 @@ public class Host
 		if (sphere != null)
 		{
 			Texture tex = sphere.GetComponent<MeshRenderer>().sharedMaterial.mainTexture;
-			sb.AppendLine(tex == null ? "sphere: no texture" : "sphere: " + tex.name + " " + tex.width + "x" + tex.height);
+			sb.AppendLine(tex == null ? "sphere: no texture" : ("sphere: " + tex.width + "x" + tex.height + " " + tex.name).TrimEnd());
 			var video = sphere.GetComponent<MediaPlayerCtrl>();
 			sb.AppendLine("video: " + video.GetCurrentState() + " " + video.Url);
 		}

@@ -32,12 +32,11 @@ namespace DG.Tweening
 			elapsed += dt;
 			if (elapsed < delay) return;
 			if (!started) { started = true; begin(); }
-			float t = duration <= 0 ? float.MaxValue : (elapsed - delay) / duration;
-			int cycle = (int)Math.Min(t, int.MaxValue / 2);
-			bool end = duration <= 0 || (loops >= 0 && cycle >= Math.Max(loops, 1));
+			float t = duration <= 0 ? 1 : (elapsed - delay) / duration;
+			bool end = duration <= 0 || (loops >= 0 && t >= Math.Max(loops, 1));
+			int cycle = (int)t;
 			float p = end ? 1 : t - cycle;
-			if (end && loopType == LoopType.Yoyo && loops > 1 && loops % 2 == 0) p = 0;
-			else if (!end && loopType == LoopType.Yoyo && cycle % 2 == 1) p = 1 - p;
+			if (!end && loopType == LoopType.Yoyo && cycle % 2 == 1) p = 1 - p;
 			apply(p);
 			if (!end) return;
 			complete = true;
