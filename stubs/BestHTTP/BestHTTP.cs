@@ -84,7 +84,7 @@ namespace BestHTTP
 			{
 				if (Uri.IsFile)
 				{
-					Response = new HTTPResponse(200, await File.ReadAllBytesAsync(Uri.LocalPath, cancel.Token));
+					Response = new HTTPResponse(await File.ReadAllBytesAsync(Uri.LocalPath, cancel.Token));
 					Finish(generation, HTTPRequestStates.Finished);
 					return;
 				}
@@ -93,7 +93,7 @@ namespace BestHTTP
 				using (HttpResponseMessage answer = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
 				using (Stream body = await answer.Content.ReadAsStreamAsync(cancel.Token))
 				{
-					var response = new HTTPResponse((int)answer.StatusCode, null);
+					var response = new HTTPResponse(null);
 					Response = response;
 					int length = (int)(answer.Content.Headers.ContentLength ?? 0), downloaded = 0, read;
 					var all = new MemoryStream();
@@ -131,15 +131,10 @@ namespace BestHTTP
 	public class HTTPResponse
 	{
 		readonly List<byte[]> fragments = new List<byte[]>();
-		public int StatusCode { get; private set; }
 		public byte[] Data { get; internal set; }
 		public bool IsStreamingFinished { get; private set; }
 
-		internal HTTPResponse(int statusCode, byte[] data)
-		{
-			StatusCode = statusCode;
-			Data = data;
-		}
+		internal HTTPResponse(byte[] data) { Data = data; }
 
 		public string DataAsText { get { return Data == null ? string.Empty : Encoding.UTF8.GetString(Data); } }
 

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-	public enum Ease { Unset, Linear, OutSine, InOutCirc, OutExpo, InOutElastic }
+	public enum Ease { Unset, OutSine, InOutCirc, OutExpo, InOutElastic }
 	public enum LoopType { Restart, Yoyo }
 	public delegate void TweenCallback();
 

@@ -155,7 +155,6 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(System.Collections.IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 	}
 
 	public class Transform : Component
@@ -169,8 +168,6 @@ namespace UnityEngine
 
 		public Transform parent { get { return parentTransform; } set { SetParent(value); } }
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
 
 		public void SetParent(Transform newParent, bool worldPositionStays = false)

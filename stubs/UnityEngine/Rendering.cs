@@ -7,7 +7,7 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { ARGB32, RGBA32, RGB24 }
+	public enum TextureFormat { ARGB32 }
 
 	public class Texture : Object
 	{
@@ -44,7 +44,6 @@ namespace UnityEngine
 
 		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
 		public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
-		public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
 		public void Apply() { }
 	}
 

@@ -7,7 +7,7 @@ using System.IO;
 namespace UnityEngine
 {
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Application
 	{

@@ -2,7 +2,7 @@
 // as the headset's sensors would.
 namespace UnityEngine.VR
 {
-	public enum VRNode { LeftEye, RightEye, CenterEye, Head }
+	public enum VRNode { Head }
 
 	public static class VRSettings
 	{

@@ -10,10 +10,8 @@ namespace VRStandardAssets.Utils
 	{
 		public event Action OnOver, OnOut, OnClick, OnUp, OnDown;
 		public bool m_selectionTarget;
-		public bool IsOver { get; private set; }
-
-		public void Over() { IsOver = true; OnOver?.Invoke(); }
-		public void Out() { IsOver = false; OnOut?.Invoke(); }
+		public void Over() { OnOver?.Invoke(); }
+		public void Out() { OnOut?.Invoke(); }
 		public void Click() { OnClick?.Invoke(); }
 		public void Up() { OnUp?.Invoke(); }
 		public void Down() { OnDown?.Invoke(); }
