@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -45,15 +44,7 @@ public sealed class App : IDisposable
 	public static GalleryInteractiveButton Button(int i) { return Get<GalleryInteractiveButton>("Menu/Gallery" + i); }
 	public static List<string> Titles() { return Enumerable.Range(0, 9).Select(i => Text("Menu/Gallery" + i + "/title")).ToList(); }
 	public static List<DB_MediaData> Items() { return Enumerable.Range(0, 9).Select(i => Button(i).MediaData).Where(m => m != null).ToList(); }
-	public static T Field<T>(object target, string name)
-	{
-		for (Type t = target.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (f != null) return (T)f.GetValue(target);
-		}
-		throw new MissingFieldException(name);
-	}
+	public static T Field<T>(object target, string name) { return Scenes.Field<T>(target, name); }
 
 	public static Texture SphereTexture { get { return Get<MeshRenderer>("Sphere").sharedMaterial.mainTexture; } }
 

@@ -24,8 +24,7 @@ public class ContentTests
 	{
 		using var app = new App();
 		Assert.True(app.Logged("No media for Best of place ->p13"));
-		Assert.DoesNotContain(Scene.GetType().GetField("_bestOfMediaData", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-			.GetValue(Scene) as System.Collections.Generic.List<DB_MediaData>, m => m.title == "Atlantis");
+		Assert.DoesNotContain(Field<System.Collections.Generic.List<DB_MediaData>>(Scene, "_bestOfMediaData"), m => m.title == "Atlantis");
 	}
 
 	[Fact]
