@@ -143,7 +143,8 @@ public class Host
 	{
 		var sb = new StringBuilder();
 		foreach (Text t in GameObject.FindObjectsOfType<Text>())
-			if (t.isActiveAndEnabled && t.color.a > 0.01f && t.transform.lossyScale.x > 0.001f && !string.IsNullOrEmpty(t.text))
+			if (t.isActiveAndEnabled && t.color.a > 0.01f && t.transform.lossyScale.x > 0.001f && !string.IsNullOrEmpty(t.text)
+				&& !(t.transform.parent?.GetComponent<VRCameraFade>()?.Alpha <= 0f))
 				sb.AppendLine("text " + PathOf(t.gameObject) + ": " + t.text.Replace("\r", "").Replace("\n", " / "));
 		var sphere = GameObject.Find("Sphere");
 		if (sphere != null)
@@ -172,9 +173,12 @@ public static class Program
 			lines.CompleteAdding();
 		}) { IsBackground = true }.Start();
 		var host = new Host();
+		// Piped commands apply in their order with no frame between them: frames pass in wait, and while
+		// an interactive user has typed nothing.
+		bool piped = Console.IsInputRedirected;
 		while (!Engine.QuitRequested)
 		{
-			if (lines.TryTake(out string line))
+			if (piped ? lines.TryTake(out string line, Timeout.Infinite) : lines.TryTake(out line))
 			{
 				string output = host.Run(line);
 				if (output.Length > 0) Console.Write(output.EndsWith("\n") ? output : output + "\n");

@@ -26,7 +26,7 @@ public class FullScreenTests
 		app.Play(1);
 		Assert.True(app.Until(() => SphereTexture.width == 64 && SphereTexture.height == 32));
 		Assert.True(app.Logged("Downloaded Photo: 100.00%") && app.Logged("Downloaded from remote completed"));
-		Assert.Equal("Loading...", Text("MediaPlayer/loadingText"));
+		Assert.Equal("Loading...", Text("Menu/bufferSpinner/loadingText"));
 		app.Click("Menu/nextButton");
 		Assert.True(app.Until(() => SphereTexture.width == 24 && SphereTexture.height == 16 && Text("Menu/fullScreenTitle") == "Rome"));
 		Assert.True(app.Logged("File rome_p.png exists on device"));

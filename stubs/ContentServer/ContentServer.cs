@@ -1,7 +1,8 @@
 // Stand-in for the place and media web API, which cannot be had here: a small HTTP server on 127.0.0.1 that serves
 // the API's answers and media from its data folder. A path is served from the file of that name, or of that name
 // plus ".json" ("index.json" for a folder); anything else gives 404 with {"status_code":404}. Files are sent in
-// small pieces at a limited rate, as a real network delivers them.
+// pieces of 16 KB, 0.2 s apart, as a slow network delivers them: a file of one piece
+// (an answer, a thumbnail, a small photo) comes at once.
 using System;
 using System.IO;
 using System.Net;
@@ -11,7 +12,7 @@ using System.Threading;
 public static class ContentServer
 {
 	const int ChunkSize = 16 * 1024;
-	const int ChunkPauseMs = 20;
+	const int ChunkPauseMs = 200;
 
 	/// <summary>Starts serving the data folder on a free port of 127.0.0.1 and returns the server's address.</summary>
 	public static string Start(string dataFolder = null)
