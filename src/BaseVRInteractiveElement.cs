@@ -38,12 +38,21 @@ public abstract class BaseVRInteractiveElement : MonoBehaviour
 	{
 		if (GameManager.Instance != null)
 		{
+			GameManager.Instance.camFade.OnFadeComplete -= FaderHandler;
 			GameManager.Instance.camFade.OnFadeComplete += FaderHandler;
 		}
 	}
 
 	protected virtual void OnEnable()
 	{
+		// OnDisable unsubscribes from fades and deactivation stops the quick-fingers coroutine, so a
+		// re-enabled element subscribes again and takes clicks.
+		if (GameManager.Instance != null)
+		{
+			GameManager.Instance.camFade.OnFadeComplete -= FaderHandler;
+			GameManager.Instance.camFade.OnFadeComplete += FaderHandler;
+		}
+		isClickable = true;
 		_interactiveItem.OnOver += OverHandler;
 		_interactiveItem.OnOut += OutHandler;
 		_interactiveItem.OnClick += _OnClick;

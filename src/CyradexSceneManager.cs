@@ -446,7 +446,15 @@ public class CyradexSceneManager : MonoBehaviour
       DB_SavedMediaData favData = new DB_SavedMediaData();
       favData.savedList = new List<DB_SavedData>();
       FileStream file = File.Open(path, FileMode.Open, FileAccess.Read);
-      favData = (DB_SavedMediaData)formatter.Deserialize(file);
+      try
+      {
+        favData = (DB_SavedMediaData)formatter.Deserialize(file);
+      }
+      catch(Exception e)
+      {
+        // A corrupt file or one of another format counts as an empty list.
+        Debug.LogError("Scene Manager -> Cannot read " + path + ": " + e.Message);
+      }
       file.Close();
 
       Debug.Log("Scene Manager -> Favorited list exists");
@@ -472,7 +480,15 @@ public class CyradexSceneManager : MonoBehaviour
       DB_SavedMediaData dwData = new DB_SavedMediaData();
       dwData.savedList = new List<DB_SavedData>();
       FileStream file = File.Open(path, FileMode.Open, FileAccess.Read);
-      dwData = (DB_SavedMediaData)formatter.Deserialize(file);
+      try
+      {
+        dwData = (DB_SavedMediaData)formatter.Deserialize(file);
+      }
+      catch(Exception e)
+      {
+        // A corrupt file or one of another format counts as an empty list.
+        Debug.LogError("Scene Manager -> Cannot read " + path + ": " + e.Message);
+      }
       file.Close();
 
       Debug.Log("Scene Manager -> Downloads list exists");
@@ -709,6 +725,12 @@ public class CyradexSceneManager : MonoBehaviour
           dwd.request.Abort();
         }
       }
+      else if(dwd.finished)
+      {
+        string fileUrl = md.mediaType == E_MediaType.Photo ? md.urlTemplate : md.url;
+        File.Delete(Path.Combine(Application.persistentDataPath, Path.GetFileName(new Uri(fileUrl).LocalPath)));
+        this.downloadsMap.Remove(md.guid);
+      }
       Debug.Log("Scene Manager -> Item was REMOVED from downloads");
     }
     else
@@ -807,6 +829,7 @@ public class CyradexSceneManager : MonoBehaviour
 
           download.file.Close();
           File.Delete(path);
+          downloadsMap.Remove(download.media.guid);
           Debug.LogWarning("Media Player -> Connection time out");
           break;
         }
@@ -827,6 +850,7 @@ public class CyradexSceneManager : MonoBehaviour
 
           download.file.Close();
           File.Delete(path);
+          downloadsMap.Remove(download.media.guid);
           break;
         }
       case HTTPRequestStates.Aborted:
@@ -850,6 +874,27 @@ public class CyradexSceneManager : MonoBehaviour
           break;
         }
       default:
+        if(!resp.IsSuccess)
+        {
+          // An error status such as 404: its body is no media file.
+          GalleryInteractiveButton gallBtn = GetGalleryDownloadButton(download.media.guid);
+          if(gallBtn != null)
+          {
+            gallBtn.statusPanel.Show("Error while downloading movie.");
+            gallBtn.percentageLabel.text = string.Empty;
+          }
+          GalleryInteractiveButton histBtn = GetHistoryDownloadButton(download.media.guid);
+          if(histBtn != null)
+          {
+            histBtn.statusPanel.Show("Error while downloading movie.");
+            histBtn.percentageLabel.text = string.Empty;
+          }
+
+          download.file.Close();
+          File.Delete(path);
+          downloadsMap.Remove(download.media.guid);
+          break;
+        }
         var fragments = resp.GetStreamedFragments();
         if(fragments != null)
         {
@@ -1252,6 +1297,10 @@ public class CyradexSceneManager : MonoBehaviour
 
   private void ShowMediaOnFullScreen(int index)
   {
+    // Media opened from the history while the gallery is empty has nothing to step to.
+    if(this._parsedDataForCurrentGallery.Count == 0)
+      return;
+
     if(this.SlideShow)
       StartCoroutine(this.IE_SlideShow(!this.SlideShow));
 

@@ -279,7 +279,7 @@ public class DB_Manager : MonoBehaviour
 
                 if (!p_bArtificial)
                 {
-                    if (!p_jsonMedia.IsArray || p_jsonMedia.Count < 1)
+                    if (p_jsonMedia == null || !p_jsonMedia.IsArray || p_jsonMedia.Count < 1)
                     {
                         Debug.LogError("No media for Best of place ->" + p_sLocationID);
                         continue;
@@ -297,8 +297,8 @@ public class DB_Manager : MonoBehaviour
                     }
                 }
 
-                // p_jsonMedia is the media file list inside this json bundle
-                for (int p_jsonMediaIndex = 0; p_jsonMediaIndex < p_jsonMedia.list.Count; p_jsonMediaIndex++)
+                // p_jsonMedia is the media file list inside this json bundle; an artificial place may have none
+                for (int p_jsonMediaIndex = 0; p_jsonMedia != null && p_jsonMediaIndex < p_jsonMedia.list.Count; p_jsonMediaIndex++)
                 {
                     string p_sMediaID = p_jsonMedia[p_jsonMediaIndex]["id_media"].str;
                     string p_sMediaType = p_jsonMedia[p_jsonMediaIndex]["type"].str;
@@ -424,7 +424,7 @@ public class DB_Manager : MonoBehaviour
                 int p_iContinentID = (int)jsonCategory["continent"].i;
                 bool bCategory = jsonCategory["category"] != null && jsonCategory["category"].b;
 
-                if (!jsonMedia.IsArray || jsonMedia.Count < 1)
+                if (jsonMedia == null || !jsonMedia.IsArray || jsonMedia.Count < 1)
                 {
                     Debug.LogError("No media for Destinations place ->" + p_sLocationID);
                     continue;
@@ -844,6 +844,11 @@ public class DB_Manager : MonoBehaviour
         {
             case HTTPRequestStates.Finished:
                 {
+                    if (!response.IsSuccess)
+                    {
+                        Debug.LogWarning("DB_Manager -> Request Finished with Status " + response.StatusCode);
+                        return new DB_Status(false, response.StatusCode, "Unknown server response.");
+                    }
                     Debug.Log("DB_Manager -> Request Finished Successfully!\n" + response.DataAsText);
                     return new DB_Status(true, 200, "Request finished successfully");
                 }

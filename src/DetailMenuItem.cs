@@ -121,18 +121,18 @@ public class DetailMenuItem : BaseVRInteractiveElement
 		// The collider goes off immediately, so a fading item takes no gaze or clicks.
 		if (_col != null) _col.enabled = false;
  
+		float d = Mathf.Approximately(duration, -1) ? _duration : duration;
 		if (_spriteRenderer != null)
 		{
-			ExtensionMethods.DOFade_AH(_spriteRenderer, 0, _duration, 0, Ease.OutExpo, null);	
+			ExtensionMethods.DOFade_AH(_spriteRenderer, 0, d, delay, Ease.OutExpo, null);	
 		}
 	
 		if (_image != null)
 		{
-			ExtensionMethods.DOFade_AH(_image, 0, _duration, 0, Ease.OutExpo, null);	
+			ExtensionMethods.DOFade_AH(_image, 0, d, delay, Ease.OutExpo, null);	
 		}
 		
 		
-		float d = Mathf.Approximately(duration, -1) ? _duration : duration;
 		if (_spriteRenderer != null)
 		{
 			// The target is the start colour with zero alpha, so Show can restore the full start

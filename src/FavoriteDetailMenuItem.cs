@@ -14,12 +14,18 @@ public class FavoriteDetailMenuItem : DetailMenuItem
 	protected void Awake()
 	{
 		base.Awake();
-		CyradexSceneManager.OnMarkedAsFavorite += HandleFav;
 	 
 	}
 
-	private void OnDisable()
+	protected override void OnEnable()
 	{
+		base.OnEnable();
+		CyradexSceneManager.OnMarkedAsFavorite += HandleFav;
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
 		CyradexSceneManager.OnMarkedAsFavorite -= HandleFav;
 	}
 

@@ -328,6 +328,9 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
 						string sSubstring = MediaData.poi.description.Substring(nCurrentChunkStart);
 						v_generator.Populate(sSubstring, v_settings);
 						nChunkCharacterLength = v_generator.characterCountVisible;
+						// Nothing fits, e.g. leading blank lines or a tiny box: the rest is the last page.
+						if (nChunkCharacterLength <= 0)
+							nChunkCharacterLength = sSubstring.Length;
 
 						MediaData.poi.listDescPages.Add(sSubstring.Substring(0, nChunkCharacterLength));
 						nCurrentChunkStart += nChunkCharacterLength;
@@ -340,6 +343,7 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
 				if(MediaData.poi.listDescPages.Count > 0)
 				{
 					_description.text = MediaData.poi.listDescPages[0];
+					nCurrentDescPage = 0;
 					_pagingLabel.text = string.Format("{0} / {1}", nCurrentDescPage + 1, MediaData.poi.listDescPages.Count);
 
 					if (MediaData.poi.listDescPages.Count > 1)
@@ -650,6 +654,9 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
 			_rightArrow.Hide(0.4f);
 
 			yield return new WaitForSeconds(del * i++);
+			// Info pressed again meanwhile: the detail view stays.
+			if (CurrentGalleryStyle == E_GalleryStyle.VideoDetail)
+				yield break;
             _header.enabled = false;
             _subheader.enabled = false;
             _description.enabled = false;

@@ -75,10 +75,10 @@ public class GameManager : MonoBehaviour
 
 		GUI.DrawTexture(uiRect, icon);
 			
-		if (Event.current.isMouse && Event.current.button == 0 && uiRect.Contains(Event.current.mousePosition))
+		if ((Event.current.type == EventType.MouseDown || Event.current.type == EventType.MouseUp) && Event.current.button == 0 && uiRect.Contains(Event.current.mousePosition))
 		{
-				// The flag flips on every mouse event over the icon, so the mode toggles on every
-				// second event, i.e. once per press/release pair.
+				// The flag flips on every press and release over the icon (drags are left out), so
+				// the mode toggles on every second event, i.e. once per press/release pair.
 				if(bMouseDown)
 					GvrViewer.Instance.VRModeEnabled = !GvrViewer.Instance.VRModeEnabled;
 				

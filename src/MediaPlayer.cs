@@ -324,8 +324,12 @@ public class MediaPlayer : MonoBehaviour
 	// =============================================================================//
 	public IEnumerator IE_WaitTillVideoEnds()
 	{
-		// Finishes only when the player reports END while Update is tracking it.
-		while (CurrentPlayerState != MediaPlayerCtrl.MEDIAPLAYER_STATE.END)
+		// Finishes when the player reports END, ERROR or STOPPED while Update is tracking it, or when
+		// full screen is left and Update stops tracking it.
+		while (CurrentPlayerState != MediaPlayerCtrl.MEDIAPLAYER_STATE.END
+			&& CurrentPlayerState != MediaPlayerCtrl.MEDIAPLAYER_STATE.ERROR
+			&& CurrentPlayerState != MediaPlayerCtrl.MEDIAPLAYER_STATE.STOPPED
+			&& GameManager.Instance.sceneManager.SceneState == E_SceneState.FullScreen)
 		{
 			yield return null;
 		}
@@ -337,7 +341,7 @@ public class MediaPlayer : MonoBehaviour
 		string path = Path.Combine(Application.persistentDataPath, filename);
 
 		// The absolute path becomes a file URI, so the local file is read through BestHTTP like a
-		// download. Only Finished clears WaitingForDownload here.
+		// download. Any end of the request clears WaitingForDownload; only Finished sets _tex.
 		_request = new BestHTTP.HTTPRequest( new Uri(path),
 			(req, resp) => 
 			{
@@ -352,6 +356,8 @@ public class MediaPlayer : MonoBehaviour
 					break;
 				
 				default:
+					_tex = null;
+					WaitingForDownload = false;
 					break;
 				}
 			});

@@ -41,6 +41,13 @@ public class ContentTests
 		Assert.True(app.Until(() => Items().Count == 9 && Items().All(m => m.guid == "cityVideo")));
 		app.Click("Menu/menuEurope");
 		Assert.True(app.Until(() => Items().Count == 5 && Items().All(m => m.guid == "cityVideo" && m.poi.continent == 1)));
+		// Favourites switch the continents off and Best Of on again: they still follow the screen's fades.
+		app.Click("Menu/menuFavourites");
+		app.Click("Menu/menuBestOf");
+		Assert.True(app.Until(() => Titles()[0] == "Vienna" && Find("Menu/Gallery0").transform.localScale.x > 0.99f));
+		app.Press(0, "playIco");
+		Assert.True(app.Until(() => GameManager.Instance.camFade.Alpha == 1f));
+		Assert.False(Field<bool>(Get<MenuIco>("Menu/menuEurope"), "isClickable"));
 	}
 
 	[Fact]
@@ -145,7 +152,9 @@ public class ContentTests
 		Assert.Equal("3 / 3", Text(detail + "pagingLabel"));
 		Assert.EndsWith("provided by Wikivoyage", Text(detail + "description"));
 		Assert.True(app.Until(() => Get<Collider>(detail + "backButton").enabled));
-		app.Click(detail + "backButton");
+		app.Run("click " + detail + "backButton");
+		app.Wait(0.3f);
+		Assert.True(Get<Image>(detail + "playButton").color.a > 0.99f, "the play button fades after its delay");
 		Assert.True(app.Until(() => Button(0).CurrentGalleryStyle == E_GalleryStyle.Thumb && Find("Menu/Gallery1").transform.localScale.x > 0.99f));
 		app.Press(1, "infoIco");
 		Assert.True(app.Until(() => Button(1).CurrentGalleryStyle == E_GalleryStyle.VideoDetail));
@@ -160,7 +169,8 @@ public class ContentTests
 		app.Click("Menu/rightArrow");
 		Assert.True(app.Until(() => Titles()[2] == "Marrakesh"));
 		app.Press(2, "infoIco");
-		Assert.True(app.Until(() => app.Logged("Something went wrong while parsing detail.")));
+		Assert.True(app.Until(() => app.Logged("No detail data received.")));
+		Assert.False(app.Logged("Something went wrong while parsing detail."));
 		Assert.True(app.Until(() => Get<Collider>("Menu/Gallery2/detailMenuHolder/backButton").enabled));
 		app.Click("Menu/Gallery2/detailMenuHolder/backButton");
 		Assert.True(app.Until(() => Button(2).CurrentGalleryStyle == E_GalleryStyle.Thumb && Find("Menu/Gallery0").transform.localScale.x > 0.99f));

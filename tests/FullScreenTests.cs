@@ -30,6 +30,10 @@ public class FullScreenTests
 		app.Click("Menu/nextButton");
 		Assert.True(app.Until(() => SphereTexture.width == 24 && SphereTexture.height == 16 && Text("Menu/fullScreenTitle") == "Rome"));
 		Assert.True(app.Logged("File rome_p.png exists on device"));
+		var player = GameManager.Instance.mediaPlayer;
+		player.DisplayImage(Scene.CurrentMediaData.urlTemplate);
+		player.AbortRequest();
+		Assert.True(app.Until(() => !player.WaitingForDownload && !Find("Menu/bufferSpinner").activeSelf), "an aborted read from the device ends");
 		app.Click("Menu/previousButton");
 		app.Click("Menu/previousButton");
 		Assert.True(app.Until(() => SphereTexture.width == 64 && Text("Menu/fullScreenTitle") == "Vienna"));
@@ -76,6 +80,24 @@ public class FullScreenTests
 		Assert.True(app.Until(() => Scene.SceneState == E_SceneState.Default && GameManager.Instance.camFade.Alpha == 0f
 			&& Find("Menu/Gallery0").transform.localScale.x > 0.99f && Get<MenuIco>("Menu/menuPhoto").IsActive));
 		Assert.Equal("defaultTexture", SphereTexture.name);
+	}
+
+	[Fact]
+	public void NextAndPreviousDoNothingForAHistoryItemShownOverAnEmptyGallery()
+	{
+		using var app = new App();
+		app.Play(0);
+		app.Click("Menu/backButton");
+		Assert.True(app.Until(() => Scene.SceneState == E_SceneState.Default && Get<Collider>("Menu/menuFavourites").enabled));
+		app.Click("Menu/menuFavourites");
+		Assert.True(app.Until(() => Get<Collider>("Menu/History0").enabled && Items().Count == 0));
+		app.Run("over Menu/History0");
+		app.Wait(0.1f);
+		app.Click("Menu/History0/playIco");
+		Assert.True(app.Until(() => Scene.SceneState == E_SceneState.FullScreen && Get<Collider>("Menu/nextButton").enabled));
+		app.Click("Menu/nextButton");
+		app.Click("Menu/previousButton");
+		Assert.Equal("Vienna", Scene.CurrentMediaData.title);
 	}
 
 	[Fact]

@@ -99,9 +99,17 @@ public class LibraryTests
 	}
 
 	[Fact]
-	public void ARefusedDownloadSaysThereIsNoInternetAndLeavesNoFile()
+	public void AFailedDownloadSaysWhyLeavesNoFileAndCanBeRetriedAndARemovedOneGoes()
 	{
 		using var app = new App();
+		app.Click("Menu/menuPhoto");
+		Assert.True(app.Until(() => Titles()[8] == "Bangkok" && Find("Menu/Gallery8").transform.localScale.x > 0.99f));
+		app.Press(8, "downloadIco");
+		Assert.True(app.Until(() => Status(8) == AppSettings.k_Err_DownloadMovie), "the server has no such photo");
+		Assert.False(File.Exists(Path.Combine(app.DataPath, "bangkok_p.png")));
+		Assert.False(Scene.downloadsMap.ContainsKey(Button(8).MediaData.guid));
+
+		string server = Environment.GetEnvironmentVariable("CONTENT_SERVER");
 		var closed = new TcpListener(IPAddress.Loopback, 0);
 		closed.Start();
 		int port = ((IPEndPoint)closed.LocalEndpoint).Port;
@@ -109,8 +117,15 @@ public class LibraryTests
 		Environment.SetEnvironmentVariable("CONTENT_SERVER", "http://127.0.0.1:" + port);
 		app.Press(0, "downloadIco");
 		Assert.True(app.Until(() => Status(0) == AppSettings.k_Err_NoInternet));
-		Assert.False(File.Exists(Path.Combine(app.DataPath, "vienna.mp4")));
+		Assert.False(File.Exists(Path.Combine(app.DataPath, "vienna_p.png")));
+		Assert.False(Scene.downloadsMap.ContainsKey(Button(0).MediaData.guid));
+
+		Environment.SetEnvironmentVariable("CONTENT_SERVER", server);
+		app.Press(0, "downloadIco");
+		Assert.True(app.Until(() => Status(0) == "Saved successfully."));
+		Scene.MarkAsDownload(Button(0).MediaData);
 		Assert.False(Scene.CheckIfDownloaded(Button(0).MediaData));
+		Assert.False(File.Exists(Path.Combine(app.DataPath, "vienna_p.png")));
 	}
 
 	[Fact]

@@ -24,6 +24,18 @@ public class StartTests
 	}
 
 	[Fact]
+	public void CorruptSavedListsCountAsEmptyAndTheAppStillStarts()
+	{
+		string data = Directory.CreateTempSubdirectory("vr360-test").FullName;
+		File.WriteAllText(Path.Combine(data, "favorites.dat"), "garbage");
+		File.WriteAllText(Path.Combine(data, "downloads.dat"), "garbage");
+		using var app = new App(data, start: false);
+		Assert.True(app.Until(() => Engine.LoadedScene == 1 && GameManager.Instance.camFade.Alpha == 0f && Get<MenuIco>("Menu/menuBestOf").IsActive));
+		Assert.True(app.Logged("Cannot read " + Path.Combine(data, "downloads.dat")));
+		Assert.Empty(Scene.favouritesMap);
+	}
+
+	[Fact]
 	public void TheConnectionCheckWarnsUntilTheNetworkIsLocal()
 	{
 		using var app = new App(start: false);
@@ -121,6 +133,6 @@ public class StartTests
 		Assert.Equal(3, Helpers.GetIndexFromBitmaskedArray(12));
 		using var app = new App(start: false);
 		Assert.True(app.Until(() => Engine.LoadedScene == 1));
-		Assert.Equal("jar:file://" + Application.persistentDataPath + "!/assets/a.mp4", HelperMethods.GetPath("a.mp4"));
+		Assert.Equal("jar:file://" + Application.dataPath + "!/assets/a.mp4", HelperMethods.GetPath("a.mp4"));
 	}
 }

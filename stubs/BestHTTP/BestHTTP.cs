@@ -93,7 +93,7 @@ namespace BestHTTP
 				using (HttpResponseMessage answer = await client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
 				using (Stream body = await answer.Content.ReadAsStreamAsync(cancel.Token))
 				{
-					var response = new HTTPResponse(null);
+					var response = new HTTPResponse(null) { StatusCode = (int)answer.StatusCode };
 					Response = response;
 					int length = (int)(answer.Content.Headers.ContentLength ?? 0), downloaded = 0, read;
 					var all = new MemoryStream();
@@ -133,6 +133,9 @@ namespace BestHTTP
 		readonly List<byte[]> fragments = new List<byte[]>();
 		public byte[] Data { get; internal set; }
 		public bool IsStreamingFinished { get; private set; }
+		/// <summary>The HTTP status code; 200 for a file read.</summary>
+		public int StatusCode { get; internal set; } = 200;
+		public bool IsSuccess { get { return StatusCode >= 200 && StatusCode < 300; } }
 
 		internal HTTPResponse(byte[] data) { Data = data; }
 

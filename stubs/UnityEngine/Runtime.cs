@@ -23,6 +23,9 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The program's folder (on a device, the installed package).</summary>
+		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); } }
+
 		/// <summary>Set by the host, as the device's network would.</summary>
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool isPlaying { get { return true; } }

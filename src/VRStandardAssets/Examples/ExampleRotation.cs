@@ -31,10 +31,10 @@ namespace VRStandardAssets.Examples
 
             // Get the rotation on the Y axis. Modulo 360 to be between 0->360
             cameraRotation.y = InputTracking.GetLocalRotation (VRNode.Head).eulerAngles.y;
-            // Yaw is moved into [270, 630), so yaw 350 stays 350 (-10°) and 10 becomes 370 (+10°).
-            // The clamp then limits it to 340–380, so 90 becomes 450 and clamps to 380. Limits
-            // must stay within ±90.
-            if (cameraRotation.y < 270f)
+            // Yaw is moved into [180, 540), so yaw 350 stays 350 (-10°) and 10 becomes 370 (+10°).
+            // The clamp then limits it to 340–380, so 90 becomes 450 and clamps to 380, and 200
+            // (-160°) clamps to 340. Limits must stay within ±180.
+            if (cameraRotation.y < 180f)
                 cameraRotation.y += 360f;
             
             // Clamp the rotation of the object between these values. This adds 360 to both values to acount for the modulo clamping above.
