@@ -140,7 +140,7 @@ public class CyradexSceneManager : MonoBehaviour
 
   public int TotalGalleryPages
   {
-    get { return (int)Mathf.Ceil((float)_parsedDataForCurrentGallery.Count / (float)9); }
+    get { return (int)Mathf.Ceil((float)_parsedDataForCurrentGallery.Count / AppSettings.k_MaxGalleryCount); }
   }
 
   public int TotalHistoryPages
@@ -440,7 +440,7 @@ public class CyradexSceneManager : MonoBehaviour
 
     #region LOAD FAVOURITES LIST
     BinaryFormatter formatter = new BinaryFormatter();
-    string path = System.IO.Path.Combine(Application.persistentDataPath, "favorites.dat");
+    string path = System.IO.Path.Combine(Application.persistentDataPath, AppSettings.k_FavDataPath);
     if(File.Exists(path))
     {
       DB_SavedMediaData favData = new DB_SavedMediaData();
@@ -474,7 +474,7 @@ public class CyradexSceneManager : MonoBehaviour
     #endregion
 
     #region LOAD DOWNLOADS LIST
-    path = System.IO.Path.Combine(Application.persistentDataPath, "downloads.dat");
+    path = System.IO.Path.Combine(Application.persistentDataPath, AppSettings.k_DownloadsDataPath);
     if(File.Exists(path))
     {
       DB_SavedMediaData dwData = new DB_SavedMediaData();
@@ -590,7 +590,7 @@ public class CyradexSceneManager : MonoBehaviour
   public void SaveFavourites()
   {
     BinaryFormatter formatter = new BinaryFormatter();
-    string path = System.IO.Path.Combine(Application.persistentDataPath, "favorites.dat");
+    string path = System.IO.Path.Combine(Application.persistentDataPath, AppSettings.k_FavDataPath);
 
     DB_SavedMediaData favData = new DB_SavedMediaData();
     favData.savedList = new List<DB_SavedData>();
@@ -622,7 +622,7 @@ public class CyradexSceneManager : MonoBehaviour
   public void SaveDownloads()
   {
     BinaryFormatter formatter = new BinaryFormatter();
-    string path = System.IO.Path.Combine(Application.persistentDataPath, "downloads.dat");
+    string path = System.IO.Path.Combine(Application.persistentDataPath, AppSettings.k_DownloadsDataPath);
 
     DB_SavedMediaData favData = new DB_SavedMediaData();
     favData.savedList = new List<DB_SavedData>();
@@ -817,13 +817,13 @@ public class CyradexSceneManager : MonoBehaviour
           GalleryInteractiveButton gallBtn = GetGalleryDownloadButton(download.media.guid);
           if(gallBtn != null)
           {
-            gallBtn.statusPanel.Show("Connection time out.");
+            gallBtn.statusPanel.Show(AppSettings.k_Err_ConTimeOut);
             gallBtn.percentageLabel.text = string.Empty;
           }
           GalleryInteractiveButton histBtn = GetHistoryDownloadButton(download.media.guid);
           if(histBtn != null)
           {
-            histBtn.statusPanel.Show("Connection time out.");
+            histBtn.statusPanel.Show(AppSettings.k_Err_ConTimeOut);
             histBtn.percentageLabel.text = string.Empty;
           }
 
@@ -838,13 +838,13 @@ public class CyradexSceneManager : MonoBehaviour
           GalleryInteractiveButton gallBtn = GetGalleryDownloadButton(download.media.guid);
           if(gallBtn != null)
           {
-            gallBtn.statusPanel.Show("There is no internet connection. Please connect to\r\n the internet or go to the „My Downloads“ section.");
+            gallBtn.statusPanel.Show(AppSettings.k_Err_NoInternet);
             gallBtn.percentageLabel.text = string.Empty;
           }
           GalleryInteractiveButton histBtn = GetHistoryDownloadButton(download.media.guid);
           if(histBtn != null)
           {
-            histBtn.statusPanel.Show("There is no internet connection. Please connect to\r\n the internet or go to the „My Downloads“ section.");
+            histBtn.statusPanel.Show(AppSettings.k_Err_NoInternet);
             histBtn.percentageLabel.text = string.Empty;
           }
 
@@ -858,13 +858,13 @@ public class CyradexSceneManager : MonoBehaviour
           GalleryInteractiveButton gallBtn = GetGalleryDownloadButton(download.media.guid);
           if(gallBtn != null)
           {
-            gallBtn.statusPanel.Show("Aborted by user.");
+            gallBtn.statusPanel.Show(AppSettings.k_Err_UserAbort);
             gallBtn.percentageLabel.text = string.Empty;
           }
           GalleryInteractiveButton histBtn = GetHistoryDownloadButton(download.media.guid);
           if(histBtn != null)
           {
-            histBtn.statusPanel.Show("Aborted by user.");
+            histBtn.statusPanel.Show(AppSettings.k_Err_UserAbort);
             histBtn.percentageLabel.text = string.Empty;
           }
 
@@ -880,13 +880,13 @@ public class CyradexSceneManager : MonoBehaviour
           GalleryInteractiveButton gallBtn = GetGalleryDownloadButton(download.media.guid);
           if(gallBtn != null)
           {
-            gallBtn.statusPanel.Show("Error while downloading movie.");
+            gallBtn.statusPanel.Show(AppSettings.k_Err_DownloadMovie);
             gallBtn.percentageLabel.text = string.Empty;
           }
           GalleryInteractiveButton histBtn = GetHistoryDownloadButton(download.media.guid);
           if(histBtn != null)
           {
-            histBtn.statusPanel.Show("Error while downloading movie.");
+            histBtn.statusPanel.Show(AppSettings.k_Err_DownloadMovie);
             histBtn.percentageLabel.text = string.Empty;
           }
 
@@ -1561,7 +1561,7 @@ public class CyradexSceneManager : MonoBehaviour
 
     rt.localScale = new Vector3(sx * rt.localScale.x, rt.localScale.y, rt.localScale.z);
 
-    float ay = 57.29578f * Mathf.Asin(dz / length);
+    float ay = Mathf.Rad2Deg * Mathf.Asin(dz / length);
     trans.localRotation = Quaternion.Euler(trans.localRotation.eulerAngles.x, trans.localRotation.eulerAngles.y + ay, trans.localRotation.eulerAngles.z);
 
 
@@ -1583,7 +1583,7 @@ public class CyradexSceneManager : MonoBehaviour
     }
     
     E_Internet se_int = GameManager.Instance.db_manager.GetInternetState();
-    if((int)se_int < 2)
+    if(se_int < E_Internet.Wifi)
     {
       switch(eQuery)
       {
@@ -1593,12 +1593,12 @@ public class CyradexSceneManager : MonoBehaviour
           {
             if(se_int == E_Internet.Cellular)
             {
-              message = "Warning: This application might use a significant amount of data. It is recommended to use a WiFi connection.";
+              message = AppSettings.k_Err_CellInternetConnection;
 
             }
             else
             {
-              message = "There is no internet connection. Please connect to\r\n the internet or go to the „My Downloads“ section.";
+              message = AppSettings.k_Err_NoInternet;
             }
             break;
           }
@@ -1610,19 +1610,19 @@ public class CyradexSceneManager : MonoBehaviour
       {
         case E_QueryType.BestOf:
         case E_QueryType.AllDestinations:
-          message = "Nothing here. Try another category and come back later.";
+          message = AppSettings.k_Err_Empty;
           break;
         case E_QueryType.Favourites:
           if(GameManager.Instance.sceneManager.eCurrentGallery == E_MediaType.Photo)
-            message = "You have no favorites in the photo section.";
+            message = AppSettings.k_Err_NoFavouritesPhoto;
           else
-            message = "You have no favorites in the video section.";
+            message = AppSettings.k_Err_NoFavouritesVideo;
           break;
         case E_QueryType.Downloads:
           if(GameManager.Instance.sceneManager.eCurrentGallery == E_MediaType.Photo)
-            message = "You have no items in the photo section.\r\nDownload photos you would like to see offline.";
+            message = AppSettings.k_Err_NoDownloadsPhoto;
           else
-            message = "You have no items in the video section.\r\nDownload videos you would like to see offline.";
+            message = AppSettings.k_Err_NoDownloadsVideo;
           break;
         default:
           message = string.Empty;
@@ -2005,7 +2005,7 @@ public class CyradexSceneManager : MonoBehaviour
         // page - 0; index - 0 to 8; result - index
         // page - 1; index - 0 to 8; result - index + 9
         // page - 2; index - 0 to 8; result - index + 18
-        int resultIndex = (this._currentPage * 9) + i;
+        int resultIndex = (this._currentPage * AppSettings.k_MaxGalleryCount) + i;
         if(resultIndex >= this._parsedDataForCurrentGallery.Count)
         {
           gallButton.Init(null);

@@ -784,13 +784,13 @@ public class DB_Manager : MonoBehaviour
 
         string strId = url.AbsoluteUri;
 
-        if (strId.Length <= originalUrlStart.Length + "/media".Length)
+        if (strId.Length <= originalUrlStart.Length + AppSettings.k_GuidMediaAPI2.Length)
         {
             Debug.LogError("GetIdFromMediaUrl url too short ->" + strId);
             return String.Empty;
         }
 
-        strId = strId.Substring(originalUrlStart.Length, strId.Length - originalUrlStart.Length - "/media".Length);
+        strId = strId.Substring(originalUrlStart.Length, strId.Length - originalUrlStart.Length - AppSettings.k_GuidMediaAPI2.Length);
         return strId;
     }
 
@@ -858,7 +858,7 @@ public class DB_Manager : MonoBehaviour
                     // no internet
                     Debug.LogWarning("DB_Manager -> Request Finished with Error! " +
                                 (request.Exception != null ? (request.Exception.Message + "\n" + request.Exception.StackTrace) : "No Exception"));
-                    return new DB_Status(false, 0, "There is no internet connection. Please connect to\r\n the internet or go to the „My Downloads“ section.");
+                    return new DB_Status(false, 0, AppSettings.k_Err_NoInternet);
                 }
 
             case HTTPRequestStates.Aborted:

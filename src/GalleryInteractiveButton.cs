@@ -527,10 +527,10 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
         {
             _title.text = MediaData.title;
             _header.text = MediaData.title;
-			if (MediaData.mediaType == E_MediaType.Photo && MediaData.poi.name_suffix.Equals("One Day In"))
+			if (MediaData.mediaType == E_MediaType.Photo && MediaData.poi.name_suffix.Equals(AppSettings.k_BestOfVideoSuffix))
 			{
-				_subtitle.text = "Photo From";
-                _subheader.text = "Photo From";
+				_subtitle.text = AppSettings.k_BestOfPhotoSuffix;
+                _subheader.text = AppSettings.k_BestOfPhotoSuffix;
 			}
 			else
 			{

@@ -15,9 +15,7 @@ public class InternetConnectionCheck : MonoBehaviour
 	{
 		if ( Application.internetReachability == NetworkReachability.NotReachable )
 		{
-			// Same text as AppSettings.k_Err_NoInternet.
-			_errText.text = "There is no internet connection. Please connect to\r\n" + 
-							" the internet or go to the „My Downloads“ section.";
+			_errText.text = AppSettings.k_Err_NoInternet;
 		}
 		else if (Application.internetReachability == NetworkReachability.ReachableViaCarrierDataNetwork )
 		{

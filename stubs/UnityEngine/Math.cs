@@ -121,6 +121,7 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
+		public const float Rad2Deg = (float)(180 / Math.PI);
 		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
 		public static bool Approximately(float a, float b) { return Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), 1.1754944e-38f * 8); }
 		public static float Ceil(float f) { return (float)Math.Ceiling(f); }
