@@ -145,7 +145,7 @@ public class CyradexSceneManager : MonoBehaviour
 
   public int TotalHistoryPages
   {
-    get { return (int)Mathf.Ceil((float)_historyData.Count / (float)historyButtons.Length); }
+    get { return (int)Mathf.Ceil((float)_historyData.Count / historyButtons.Length); }
   }
 
   private bool _bStartingUp = true;
@@ -565,7 +565,7 @@ public class CyradexSceneManager : MonoBehaviour
         {
           download.Value.request.Abort();
         }
-        if(download.Value.request.OnProgress == (OnDownloadProgressDelegate)OnDownloadProgressHandlerVideo)
+        if(download.Value.request.OnProgress == OnDownloadProgressHandlerVideo)
         {
           download.Value.request.OnProgress -= OnDownloadProgressHandlerVideo;
         }
@@ -973,7 +973,7 @@ public class CyradexSceneManager : MonoBehaviour
     if(gallBtn == null && histBtn == null)
       return;
 
-    float progressPercent = ((float)downloaded / (float)downloadLength) * 100;
+    float progressPercent = ((float)downloaded / downloadLength) * 100;
     VRLogger.Log("Downloaded Video: " + progressPercent.ToString("F2") + "%", true, true);
 
     string percentage = string.Empty;
@@ -1555,9 +1555,7 @@ public class CyradexSceneManager : MonoBehaviour
 
     float length = Mathf.Sqrt(dx * dx + dz * dz);
 
-    float px = length;
-
-    float sx = px / rt.rect.width;
+    float sx = length / rt.rect.width;
 
     rt.localScale = new Vector3(sx * rt.localScale.x, rt.localScale.y, rt.localScale.z);
 

@@ -673,7 +673,7 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
     }
 
 	private void OnDownloadProgressHandler(HTTPRequest originalRequest, int downloaded, int downloadLength) {    
-		float progressWhole = (float)downloaded / (float)downloadLength * 100;
+		float progressWhole = (float)downloaded / downloadLength * 100;
 		VRLogger.Log("Downloaded: " + progressWhole.ToString("F2") + "%", true, true);
 	}
 }

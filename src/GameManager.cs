@@ -59,8 +59,8 @@ public class GameManager : MonoBehaviour
 		if (GvrViewer.Instance.VRModeEnabled)
 		{
 				icon = _texVrOn;
-				width = (int)((float)icon.width / DpisFor480Icon * Screen.dpi);
-				height = (int)((float)icon.height / DpisFor480Icon * Screen.dpi);
+				width = (int)(icon.width / DpisFor480Icon * Screen.dpi);
+				height = (int)(icon.height / DpisFor480Icon * Screen.dpi);
 				// With VR on, the icon is centred at the top. With VR off, it sits in the
 				// top-right corner.
 				uiRect = new Rect((Screen.width - width) / 2f, 0f, width, height);
@@ -68,8 +68,8 @@ public class GameManager : MonoBehaviour
 		else
 		{
 				icon = _texVrOff;
-				width = (int)((float)icon.width / DpisFor480Icon * Screen.dpi);
-				height = (int)((float)icon.height / DpisFor480Icon * Screen.dpi);
+				width = (int)(icon.width / DpisFor480Icon * Screen.dpi);
+				height = (int)(icon.height / DpisFor480Icon * Screen.dpi);
 				uiRect = new Rect((Screen.width - width), 0f, width, height);
 		}
 

@@ -287,11 +287,11 @@ public class MediaPlayer : MonoBehaviour
 				// Square and portrait images take the else branch and are capped by height.
 				if ( _tex.width > _tex.height )
 				{
-					newHeight = (int)( (float)_tex.height / (float)_tex.width * nMaxWidth );
+					newHeight = (int)( (float)_tex.height / _tex.width * nMaxWidth );
 				}
 				else
 				{
-					newWidth = (int)( (float)_tex.width / (float)_tex.height * nMaxHeight );
+					newWidth = (int)( (float)_tex.width / _tex.height * nMaxHeight );
 				}
 
 				TextureScale.Bilinear (_tex, newWidth, newHeight);
@@ -442,7 +442,7 @@ public class MediaPlayer : MonoBehaviour
 	void OnDownloadProgressHandlerPhoto (BestHTTP.HTTPRequest originalRequest, int downloaded, int downloadLength)
 	{
 		// When downloadLength is 0, float division gives Infinity or NaN instead of throwing.
-		float progress = (float)downloaded / (float)downloadLength * 100f;
+		float progress = (float)downloaded / downloadLength * 100f;
 		
 		VRLogger.Log ("Downloaded Photo: " + progress.ToString("F2") + "%", true, true);
 

@@ -9,7 +9,7 @@ namespace DORTENOR.Helpers
 		/// </summary>
 		public static int GetIndexFromBitmaskedArray( int input )
 		{
-			return (int)Mathf.Log((float)input, 2f);
+			return (int)Mathf.Log(input, 2f);
 		}
 
 		/// <summary>
@@ -18,8 +18,7 @@ namespace DORTENOR.Helpers
 		public static int mod(int k, int n) 
 		{
 			int r = k % n;
-			k = r;
-			return r < 0 ? k + n : k;
+			return r < 0 ? r + n : r;
 		}
 	}
 }

@@ -21,8 +21,7 @@ namespace VRStandardAssets.Examples
             // Create a new vector to store the eyecamera rotation
             Vector3 cameraRotation;        
             // Only yaw is kept, and the scene's pitch and roll are cleared.
-            Quaternion localQuat = transform.rotation;
-			cameraRotation = localQuat.eulerAngles;
+			cameraRotation = transform.rotation.eulerAngles;
            
 
             // Set the vectors x and z axis to zero.
