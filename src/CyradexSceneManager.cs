@@ -624,15 +624,15 @@ public class CyradexSceneManager : MonoBehaviour
     BinaryFormatter formatter = new BinaryFormatter();
     string path = System.IO.Path.Combine(Application.persistentDataPath, AppSettings.k_DownloadsDataPath);
 
-    DB_SavedMediaData favData = new DB_SavedMediaData();
-    favData.savedList = new List<DB_SavedData>();
+    DB_SavedMediaData dwData = new DB_SavedMediaData();
+    dwData.savedList = new List<DB_SavedData>();
 
     foreach(KeyValuePair<string, DB_DownloadData> data in this.downloadsMap)
     {
       if(!data.Value.finished)
         continue;
       DB_SavedData sd = new DB_SavedData(data.Value.media);
-      favData.savedList.Add(sd);
+      dwData.savedList.Add(sd);
     }
 
     Debug.Log("Scene Manager -> Saving downloads list to file...");
@@ -640,14 +640,14 @@ public class CyradexSceneManager : MonoBehaviour
     {
       Debug.Log("Scene Manager -> File exists.");
       FileStream file = File.Open(path, FileMode.Open);
-      formatter.Serialize(file, favData);
+      formatter.Serialize(file, dwData);
       file.Close();
     }
     else
     {
       Debug.Log("Scene Manager -> Creating new downloads file");
       FileStream file = File.Open(path, FileMode.Create);
-      formatter.Serialize(file, favData);
+      formatter.Serialize(file, dwData);
       file.Close();
     }
   }
@@ -1007,10 +1007,10 @@ public class CyradexSceneManager : MonoBehaviour
       return false;
     }
 
-    DB_DownloadData mda = null;
-    if(this.downloadsMap.TryGetValue(md.guid, out mda) && mda != null)
+    DB_DownloadData dwd = null;
+    if(this.downloadsMap.TryGetValue(md.guid, out dwd) && dwd != null)
     {
-      if(mda.finished)
+      if(dwd.finished)
         return true;
     }
     return false;

@@ -9,13 +9,10 @@ public struct DB_Status {
     public int code;
     public string message;
 
-    /// <summary>
-    /// code takes the _id argument and message takes the _text argument.
-    /// </summary>
-    public DB_Status(bool _success, int _id, string _text) {
+    public DB_Status(bool _success, int _code, string _message) {
         success = _success;
-        code = _id;
-        message = _text;
+        code = _code;
+        message = _message;
     }
 }
 [Serializable]

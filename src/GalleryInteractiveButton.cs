@@ -509,10 +509,10 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
 
     private void UpdateLook(Texture2D tex, bool isComingSoon = false)
     {
-		VRInteractiveItem v_ContainingTr = GetComponent<VRInteractiveItem>();
-		if(v_ContainingTr != null)
+		VRInteractiveItem v_interactiveItem = GetComponent<VRInteractiveItem>();
+		if(v_interactiveItem != null)
 		{
-			v_ContainingTr.m_selectionTarget = false;
+			v_interactiveItem.m_selectionTarget = false;
 		}
 
         if(isComingSoon)
@@ -543,9 +543,9 @@ public class GalleryInteractiveButton : BaseVRInteractiveElement
                 _overlay.enabled = true;
                 HidePlayFavInfoDownload();
 
-				if (v_ContainingTr != null)
+				if (v_interactiveItem != null)
 				{
-					v_ContainingTr.m_selectionTarget = true;
+					v_interactiveItem.m_selectionTarget = true;
 				}
             }
             else

@@ -121,10 +121,10 @@ public class MediaPlayer : MonoBehaviour
 	}
 
 	// =============================================================================//
-	private void VideoDetailRequestedHandler(bool obj)
+	private void VideoDetailRequestedHandler(bool showDetail)
 	{
 		// A false argument aborts any pending photo request.
-		if( !obj )
+		if( !showDetail )
 		{
 			AbortRequest();
 		}
